@@ -149,6 +149,8 @@ namespace AcRVTDWGCoordsSyncRevitClient
                     return Result.Cancelled;
                 }
 
+                using Transaction trans = new Transaction(_doc, "Set Shared Coordinates");
+                trans.Start();
                 ProjectLocation coordsToProcess = null;
                 if (existCoordsId == ElementId.InvalidElementId)
                 {
@@ -195,9 +197,10 @@ namespace AcRVTDWGCoordsSyncRevitClient
                     unitsConvertFactor * zupSysHeader.OriginZ,
                     zupSysHeader.RotationInXYPlane - angleY);
 
-                // This is the only step that changes the model. It sits inside a manual-mode
-                // command, so the position is written with no transaction opened here.
+                // This step and Duplicate change the model, so this manual-mode command runs them
+                // inside its own transaction.
                 coordsToProcess.set_ProjectPosition(projectPoint, sharedCoord2);
+                trans.Commit();
 
                 System.Windows.Forms.MessageBox.Show(String.Format("Successfully set Shared Coordinates '{0}'", reqProjName));
             }
