@@ -5,7 +5,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Reflection;
-using static Autodesk.Revit.DB.BuiltInParameter;
 using Autodesk.Revit.ApplicationServices;
 #endregion
 

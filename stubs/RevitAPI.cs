@@ -33,7 +33,6 @@ namespace Autodesk.Revit.ApplicationServices
 namespace Autodesk.Revit.DB
 {
     public enum Result { Succeeded, Cancelled, Failed }
-    public enum BuiltInParameter { }
     public class ElementSet { }
 
     public class AddInId
