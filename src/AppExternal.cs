@@ -190,7 +190,7 @@ namespace AcRVTDWGCoordsSyncRevitClient
                 // read. Subtracting angleY makes the picked +Y direction line up with the file's
                 // rotation. Example: a file rotation of 0.5 rad and a pick at 0.2 rad give 0.3
                 // rad.
-                ProjectPosition sharedCoord2 = _app.Create.NewProjectPosition(
+                ProjectPosition sharedCoord = _app.Create.NewProjectPosition(
                     unitsConvertFactor * zupSysHeader.OriginX,
                     unitsConvertFactor * zupSysHeader.OriginY,
                     unitsConvertFactor * zupSysHeader.OriginZ,
@@ -198,7 +198,7 @@ namespace AcRVTDWGCoordsSyncRevitClient
 
                 // This step and Duplicate change the model, so this manual-mode command runs them
                 // inside its own transaction.
-                coordsToProcess.set_ProjectPosition(projectPoint, sharedCoord2);
+                coordsToProcess.set_ProjectPosition(projectPoint, sharedCoord);
                 trans.Commit();
 
                 System.Windows.Forms.MessageBox.Show(String.Format("Successfully set Shared Coordinates '{0}'", reqProjName));
