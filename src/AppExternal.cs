@@ -90,14 +90,14 @@ namespace AcRVTDWGCoordsSyncRevitClient
                 // taken from that.
                 if (projectPoint_plus_Y.IsAlmostEqualTo(projectPoint))
                 {
-                    System.Windows.Forms.MessageBox.Show(String.Format("ERROR: Same point as Origin selected - aborting command!"));
+                    System.Windows.Forms.MessageBox.Show("ERROR: Same point as Origin selected - aborting command!");
                     return Result.Failed;
                 }
                 // Both picks must lie at one elevation, so the direction stays in the XY plane and
                 // the rotation about Z is meaningful. 1e-7 is in internal feet.
                 if (Math.Abs(projectPoint_plus_Y.Z - projectPoint.Z) > 1e-7)
                 {
-                    System.Windows.Forms.MessageBox.Show(String.Format("ERROR: Points have different Elevations - probably a non-horizontal Workplane active!"));
+                    System.Windows.Forms.MessageBox.Show("ERROR: Points have different Elevations - probably a non-horizontal Workplane active!");
                     return Result.Failed;
                 }
 
