@@ -18,6 +18,8 @@ public class ImportTests
     {
         Assert.Equal(Result.Succeeded, _host.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AcRVTDWGCoordsSyncRevitClient.addin")));
         Console.SetIn(new StringReader(picks));
+        // Mono's file dialog opens on the desktop when the folder it last used is gone, and fails if that is missing too.
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
         Queue<string> queue = new Queue<string>(answers);
         Form answered = null;
         using (Timer timer = new Timer { Interval = 300 })
